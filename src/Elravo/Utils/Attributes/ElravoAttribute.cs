@@ -1,0 +1,11 @@
+using System;
+
+namespace Elravo.Utils.Attributes
+{
+  /// <summary>
+  /// Base of the library's own attributes.
+  /// </summary>
+  public abstract class ElravoAttribute : Attribute
+  {
+  }
+}
