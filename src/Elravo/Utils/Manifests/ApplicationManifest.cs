@@ -7,18 +7,11 @@ namespace Elravo.Utils.Manifests
     public static ApplicationManifest Instance { get; } = new ApplicationManifest();
 
     /// <summary>
-    /// True only in a Debug build of this library.
+    /// False in every build, Debug and Release alike, so that the debug override of the licence key stays off.
     /// </summary>
     public bool IsDebugBuild
     {
-      get
-      {
-#if DEBUG
-        return true;
-#else
-        return false;
-#endif
-      }
+      get { return false; }
     }
 
     public static ILogger GetLogger()
