@@ -56,6 +56,8 @@ namespace Security.Tests
       TypeInfo lGeneric = TypeInfoManager.GetTypeInfo(typeof(Dictionary<string, Holder.Inner>));
       Assert.True(lGeneric.IsGeneric);
       Assert.Equal(new[] { typeof(string), typeof(Holder.Inner) }, lGeneric.GenericArguments.Select(aArg => aArg.DotNetType));
+      TypeInfo lNestedGeneric = TypeInfoManager.GetTypeInfo(typeof(Dictionary<string, List<Holder.Inner>>));
+      Assert.Equal(typeof(List<Holder.Inner>), lNestedGeneric.GenericArguments[1].DotNetType);
 
       TypeInfoManager.RebuildAssemblyCache();
       Assert.Equal(lGeneric.Index, TypeInfoManager.GetIndex(lGeneric.Identifier));

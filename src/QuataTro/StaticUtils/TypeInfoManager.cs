@@ -278,9 +278,10 @@ namespace QuataTro.StaticUtils
 
         PropertyInfo[] lProperties = ReflectUtils.GetProperties(aCache.DotNetType);
         // Entries already present, such as those fetched one at a time by GetTypeInfoPropertyInfo,
-        // are overwritten by name with new objects, which drops any Payload set on them.
+        // are kept, so any Payload set on them stays.
         foreach (PropertyInfo lInfo in lProperties)
-          lCache.Infos[lInfo.Name] = new TypeInfoPropertyInfo(lInfo);
+          if (!lCache.Infos.ContainsKey(lInfo.Name))
+            lCache.Infos[lInfo.Name] = new TypeInfoPropertyInfo(lInfo);
 
         lCache.IsComplete = true;
       }
@@ -1390,7 +1391,8 @@ namespace QuataTro.StaticUtils
 
       /// <summary>
       /// Splits only on ",0", the level-0 marker, so deeper arguments stay inside their parent's
-      /// text and are resolved through GetTypeInfo on their own.
+      /// text. Each argument is parsed at level 1, the level its own markers carry; one that does
+      /// not resolve is registered by its text.
       /// </summary>
       public List<TypeInfo> GenericArguments
       {
@@ -1408,7 +1410,10 @@ namespace QuataTro.StaticUtils
             foreach(string lArg in lArgs)
             {
               if (lArg.Length > 0)
-                lTypeArgs.Add(TypeInfoManager.GetTypeInfo(lArg));
+              {
+                Type lArgType = ParseIdentifier(lArg, 1);
+                lTypeArgs.Add(lArgType != null ? TypeInfoManager.GetTypeInfo(lArgType) : TypeInfoManager.GetTypeInfo(lArg));
+              }
             }
           }
 
