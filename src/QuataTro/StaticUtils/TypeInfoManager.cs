@@ -1182,14 +1182,14 @@ namespace QuataTro.StaticUtils
         string lFullName = aArg.FullName;
         // FullName of a generic type also lists its arguments in brackets, so a '+' counts as
         // nesting only when it comes before the first '['.
-        int lNameSpaceSeparatorIdx = lFullName.IndexOf(cNestedClassSeparator);
+        int lNestedClassSeparatorIdx = lFullName.IndexOf(cNestedClassSeparator);
         int lBracketOpenIdx = lFullName.IndexOf(cArgsBracketOpen);
-        if (lNameSpaceSeparatorIdx != -1 && (lBracketOpenIdx == -1 || lNameSpaceSeparatorIdx < lBracketOpenIdx))
+        if (lNestedClassSeparatorIdx != -1 && (lBracketOpenIdx == -1 || lNestedClassSeparatorIdx < lBracketOpenIdx))
         {
           // For FullName "N.Outer+Inner" the part before '+' is "N.Outer", and the text after its
           // last '.' gives "Outer"; with no namespace LastIndexOf returns -1 and the whole part is
           // kept.
-          lNestedClass = aArg.FullName.Substring(0, lNameSpaceSeparatorIdx);
+          lNestedClass = aArg.FullName.Substring(0, lNestedClassSeparatorIdx);
           int lIdx = lNestedClass.LastIndexOf(cNamespacesSeparator);
           lNestedClass = lNestedClass.Substring(lIdx + 1, lNestedClass.Length - lIdx - 1);
         }
@@ -1239,7 +1239,7 @@ namespace QuataTro.StaticUtils
         }
 
         lIdx = lName.IndexOf(cSeparator);
-        string lAssembly = lName.Substring(0, lIdx);
+        string lAssemblyName = lName.Substring(0, lIdx);
         lName = lName.Substring(lIdx + 1, lName.Length - lIdx - 1);
         lIdx = lName.IndexOf(cSeparator);
         string lNamespace = lName.Substring(0, lIdx);
@@ -1250,8 +1250,8 @@ namespace QuataTro.StaticUtils
         int lBracketOpenIdx = lName.IndexOf(cArgsBracketOpen);
         int lBracketCloseIdx = lName.LastIndexOf(cArgsBracketClose);
 
-        Assembly lModuleCollection;
-        if (!sAssemblyCache.TryGetValue(lAssembly, out lModuleCollection))
+        Assembly lAssembly;
+        if (!sAssemblyCache.TryGetValue(lAssemblyName, out lAssembly))
         {
           return null;
         }
@@ -1275,13 +1275,13 @@ namespace QuataTro.StaticUtils
         // Nested types are looked up with '+', the form Assembly.GetType expects for them.
         Type lType = 
           string.IsNullOrEmpty(lNestedClass)
-            ? lModuleCollection.GetType(string.Format("{0}.{1}", lNamespace, lName))
-            : lModuleCollection.GetType(string.Format("{0}.{1}{3}{2}", lNamespace, lNestedClass, lName,
+            ? lAssembly.GetType(string.Format("{0}.{1}", lNamespace, lName))
+            : lAssembly.GetType(string.Format("{0}.{1}{3}{2}", lNamespace, lNestedClass, lName,
               cNestedClassSeparator));
         if (lType == null)
         {
           ApplicationManifest.GetLogger()
-            .Attention("Type '{0}' not longer present in assembly '{1}'", lName, lModuleCollection.FullName);
+            .Attention("Type '{0}' not longer present in assembly '{1}'", lName, lAssembly.FullName);
           return null;
         }
         if (lTypeArgs.Any(aArg => aArg == null))
