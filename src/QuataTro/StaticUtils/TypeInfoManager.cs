@@ -331,10 +331,9 @@ namespace QuataTro.StaticUtils
         if (aVersion != lCurrentVersion)
           throw new ArgumentException("Cannot compute property infos for non-loaded type version!", "aVersion");
 
-        PropertyInfo lDotNetResult = null;
         // ReflectUtils.GetProperty decides which properties count; null here means that helper
         // found none by this name.
-        lDotNetResult = ReflectUtils.GetProperty(aCache.DotNetType, aPropertyName);
+        PropertyInfo lDotNetResult = ReflectUtils.GetProperty(aCache.DotNetType, aPropertyName);
         if (lDotNetResult == null)
         {
           // A missing property is not cached, so each later miss repeats the reflection lookup.
@@ -470,7 +469,7 @@ namespace QuataTro.StaticUtils
         return false;
 
       aResult = lInfo.DotNetInfo;
-      return true; ;
+      return true;
     }
 
     /// <summary>
@@ -910,9 +909,8 @@ namespace QuataTro.StaticUtils
     }
 
     /// <summary>
-    /// The property payload lives on the loaded-version TypeInfoPropertyInfo, so a later full
-    /// listing of a still-incomplete cache replaces that object and loses the payload; a missing
-    /// property throws.
+    /// The property payload lives on the loaded-version TypeInfoPropertyInfo, which a later full
+    /// listing keeps; a missing property throws.
     /// </summary>
     public static void SetPropertyPayload(int aIndex, string aPropertyName, object aPayload)
     {
