@@ -133,8 +133,7 @@ namespace Elravo.Steam
     {
       Byte[] buffer = new Byte[128];
       Int32 length = NvSteam_UserGetName(buffer, buffer.Length);
-      String result = Encoding.UTF8.GetString(buffer, 0, length);
-      return result;
+      return Encoding.UTF8.GetString(buffer, 0, length);
     }
 
     public static ELicenseResult OwnsApplication(UInt32 aAppId)
